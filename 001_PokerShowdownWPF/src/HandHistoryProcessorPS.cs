@@ -229,7 +229,7 @@ namespace PokerShowdown_WPF
                         // Ignore sb calls
                         // Shortstacked calls when the amount to be called is the big blind
                         // Ignore if in the first round and the bet size equals the big blind because of a possible shortstacked player
-                        if (current_game.round > Game.Round.PreFlop || (current_game.round == Game.Round.PreFlop && amt > current_game.amt_bb))
+                        if (current_game.round > GameRound.Preflop || (current_game.round == GameRound.Preflop && amt > current_game.amt_bb))
                         {
                             // Ignore all in calls
                             if (p.processable && amt != 0)

@@ -1,0 +1,76 @@
+using System;
+using System.Text.RegularExpressions;
+
+namespace PokerShowdown_WPF
+{
+    /// <summary>
+    /// Parser for the Winning Poker Network text format ("Game started at: ...", "Game ID: ...",
+    /// "Player Alice calls (1)"). The hand's id and end time come on lines of their own, which the
+    /// base hooks read; the actions it words as the PS format does go to the PS hook.
+    /// </summary>
+    class HandHistoryProcessorACR : HandHistoryProcessorPS
+    {
+        public HandHistoryProcessorACR(Model model)
+            : base(model)
+        {
+            site = "ACR/BCP";
+
+            RegExHeaders.Clear();
+            RegExHeaders.Add(new Regex(@"^Game started at: (.*)$", RegexOptions.IgnoreCase));
+            // Groups: 1 hand number, 2 small blind, 3 big blind
+            RegExGameID = new Regex(@"^Game ID: ([0-9]+) \$?([0-9\.]+)/\$?([0-9\.]+).*$", RegexOptions.IgnoreCase);
+            RegExButtonPosition = new Regex(@"^Seat ([0-9]+) is the button\.?$", RegexOptions.IgnoreCase);
+            RegExPlayerSeats = new Regex(@"^Seat ([0-9]+): (.*?) \(\$?([0-9\.]+)\)\.?$", RegexOptions.IgnoreCase);
+            RegExDealtTo = null;
+
+            // Amounts come in parentheses and dealt cards in brackets, both as group 3
+            RegExPlayerActions = new Regex(@"^Player (.*?) (has small blind|has big blind|posts|folds|bets|raises|calls|checks|allin|received a card\.|received card:) ?(?:[\(\[]\$?([0-9a-zA-Z\.]+)[\)\]])?$", RegexOptions.IgnoreCase);
+
+            RegExPlayerShows = new Regex(@"^Player (.*?) shows: .*\[([0-9a-zA-Z]*) ([0-9a-zA-Z]*)\].*$", RegexOptions.IgnoreCase);
+            RegExPlayerMucks = new Regex(@"^Player (.*?) mucks.*$", RegexOptions.IgnoreCase);
+            RegExPlayerCollects = new Regex(@"^Player (.*?) (?:shows|mucks|does not show).*Collects: \$?([0-9]+(?:\.[0-9]+)?).*$", RegexOptions.IgnoreCase);
+            RegExPot = new Regex(@"^Pot: \$?([0-9\.]+).*$", RegexOptions.IgnoreCase);
+        }
+
+        protected override void ProcessGameID(Game current_game, MatchCollection Matches_RegExGameTimestampStart)
+        {
+            ReadGameID(current_game, Matches_RegExGameTimestampStart);
+        }
+
+        protected override void ProcessTimestampEnd(Game current_game, MatchCollection Matches_RegExGameTimestampStart, ProcessingResults results)
+        {
+            ReadTimestampEnd(current_game, Matches_RegExGameTimestampStart);
+        }
+
+        /// <summary>
+        /// Blinds and posts are calls of what is owed. A raise's amount is all that it puts in,
+        /// as for "allin": owed 3, raise 10 gives a call of 3 and a raise of 7.
+        /// </summary>
+        protected override void ProcessPlayerActions(Game current_game, MatchCollection Matches_RegExPlayerActions)
+        {
+            GroupCollection gc = Matches_RegExPlayerActions[0].Groups;
+            switch (gc[2].Value)
+            {
+                case "has small blind":
+                case "has big blind":
+                case "posts":
+                    if (Backwards_Compatible_Mode == 1)
+                    {
+                        _model.ProcessCall(current_game, Convert.ToSingle(gc[3].Value), FindPlayer(current_game, gc[1].Value));
+                    }
+                    break;
+                case "raises":
+                    if (Backwards_Compatible_Mode == 1)
+                    {
+                        Player p = FindPlayer(current_game, gc[1].Value);
+                        float call_amt = p.bet_to_be_called;
+                        ProcessRaise(current_game, p, call_amt, Convert.ToSingle(gc[3].Value) - call_amt);
+                    }
+                    break;
+                default:
+                    base.ProcessPlayerActions(current_game, Matches_RegExPlayerActions);
+                    break;
+            }
+        }
+    }
+}
