@@ -170,11 +170,6 @@ namespace System.Data.SqlServerCe
             return reader.Read();
         }
 
-        public bool IsDBNull(int ordinal)
-        {
-            return reader.IsDBNull(ordinal);
-        }
-
         public int GetInt32(int ordinal)
         {
             return reader.GetInt32(ordinal);
