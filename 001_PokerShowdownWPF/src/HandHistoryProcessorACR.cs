@@ -19,7 +19,6 @@ namespace PokerShowdown_WPF
             RegExHeaders.Add(new Regex(@"^Game started at: (.*)$", RegexOptions.IgnoreCase));
             // Groups: 1 hand number, 2 small blind, 3 big blind
             RegExGameID = new Regex(@"^Game ID: ([0-9]+) \$?([0-9\.]+)/\$?([0-9\.]+).*$", RegexOptions.IgnoreCase);
-            RegExButtonPosition = new Regex(@"^Seat ([0-9]+) is the button\.?$", RegexOptions.IgnoreCase);
             RegExPlayerSeats = new Regex(@"^Seat ([0-9]+): (.*?) \(\$?([0-9\.]+)\)\.?$", RegexOptions.IgnoreCase);
             RegExDealtTo = null;
 
@@ -29,7 +28,6 @@ namespace PokerShowdown_WPF
             RegExPlayerShows = new Regex(@"^Player (.*?) shows: .*\[([0-9a-zA-Z]*) ([0-9a-zA-Z]*)\].*$", RegexOptions.IgnoreCase);
             RegExPlayerMucks = new Regex(@"^Player (.*?) mucks.*$", RegexOptions.IgnoreCase);
             RegExPlayerCollects = new Regex(@"^Player (.*?) (?:shows|mucks|does not show).*Collects: \$?([0-9]+(?:\.[0-9]+)?).*$", RegexOptions.IgnoreCase);
-            RegExPot = new Regex(@"^Pot: \$?([0-9\.]+).*$", RegexOptions.IgnoreCase);
         }
 
         protected override void ProcessGameID(Game current_game, MatchCollection Matches_RegExGameTimestampStart)

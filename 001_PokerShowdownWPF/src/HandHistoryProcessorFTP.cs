@@ -18,7 +18,6 @@ namespace PokerShowdown_WPF
             RegExHeaders.Clear();
             RegExHeaders.Add(new Regex(@"^(Full Tilt Poker) Game #([0-9]+): .*? - \$?([0-9\.,]+)/\$?([0-9\.,]+) - (.*)$", RegexOptions.IgnoreCase));
             RegExGameTimestampEnd = null;
-            RegExButtonPosition = new Regex(@"^The button is in seat #([0-9]+)$", RegexOptions.IgnoreCase);
             RegExPlayerSeats = new Regex(@"^Seat ([0-9]+): (.*?) \(\$?([0-9\.,]+)\)(, is sitting out)?$", RegexOptions.IgnoreCase);
             RegExPlayerActions = new Regex(@"^(.*?) (posts the small blind of|posts the big blind of|posts a dead small blind of|posts an ante of|antes|folds|checks|calls|bets|raises to) ?(?:\$?([0-9]+(?:[,\.][0-9]+)*))?(,? and is all in)?$", RegexOptions.IgnoreCase);
             RegExPlayerCollects = new Regex(@"^(.*?) (?:wins|ties for) the (?:main |side )?pot(?: #[0-9]+)? \(\$?([0-9\.,]+)\).*$", RegexOptions.IgnoreCase);
