@@ -88,6 +88,15 @@ namespace PokerShowdown_WPF
             return p;
         }
 
+        // A posted blind or ante is a call of what is owed; group 1 names the player, group 3 the amount
+        protected void ProcessPost(Game current_game, GroupCollection gc)
+        {
+            if (Backwards_Compatible_Mode == 1)
+            {
+                _model.ProcessCall(current_game, Convert.ToSingle(gc[3].Value), FindPlayer(current_game, gc[1].Value));
+            }
+        }
+
         // A raise is the call of what is owed, then the bet of the rest. The rest is worked out
         // from other amounts, so it is rounded to cents to stay equal to what is later called.
         protected void ProcessRaise(Game current_game, Player p, float call_amt, float raise_amt)

@@ -52,10 +52,7 @@ namespace PokerShowdown_WPF
                 case "has small blind":
                 case "has big blind":
                 case "posts":
-                    if (Backwards_Compatible_Mode == 1)
-                    {
-                        _model.ProcessCall(current_game, Convert.ToSingle(gc[3].Value), FindPlayer(current_game, gc[1].Value));
-                    }
+                    ProcessPost(current_game, gc);
                     break;
                 case "raises":
                     if (Backwards_Compatible_Mode == 1)

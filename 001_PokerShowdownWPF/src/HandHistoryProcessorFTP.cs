@@ -44,10 +44,7 @@ namespace PokerShowdown_WPF
                 case "posts the small blind of":
                 case "posts the big blind of":
                 case "posts a dead small blind of":
-                    if (Backwards_Compatible_Mode == 1)
-                    {
-                        _model.ProcessCall(current_game, Convert.ToSingle(gc[3].Value), FindPlayer(current_game, gc[1].Value));
-                    }
+                    ProcessPost(current_game, gc);
                     break;
                 case "raises to":
                     if (Backwards_Compatible_Mode == 1)

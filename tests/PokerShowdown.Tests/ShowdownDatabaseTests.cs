@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using PokerShowdown_WPF;
 using Xunit;
 
@@ -38,7 +39,7 @@ namespace PokerShowdown.Tests
 
             Dictionary<string, Showdown> back;
             db.GetShowdowns(out back, exceptions);
-            Showdown alice = first[new Showdown(game, game.players["Alice"]).GetKey()];
+            Showdown alice = first.Values.Single();
             Assert.True(back[alice.GetKey()].Equals(alice));
             Assert.NotEqual(back[alice.GetKey()].id, back[new Showdown(game, game.players["Bob"]).GetKey()].id);
 
