@@ -97,11 +97,9 @@ namespace PokerShowdown_WPF
             }
         }
 
-        // A raise is the call of what is owed, then the bet of the rest. The rest is worked out
-        // from other amounts, so it is rounded to cents to stay equal to what is later called.
+        // A raise is the call of what is owed, then the bet of the rest
         protected void ProcessRaise(Game current_game, Player p, float call_amt, float raise_amt)
         {
-            raise_amt = (float)Math.Round(raise_amt, 2);
             _model.ProcessCall(current_game, call_amt, p);
             _model.ProcessBet(current_game, raise_amt, p);
 
@@ -326,6 +324,13 @@ namespace PokerShowdown_WPF
                 else if ((m = Matches(RegExPlayerActions, line)) != null)
                 {
                     ProcessPlayerActions(current_game, m);
+
+                    // Float sums drift off whole cents (0.01 + 0.04 is 0.049999997), so what is
+                    // owed is rounded to cents for a call of the amount shown to match it
+                    foreach (Player p in current_game.players.Values)
+                    {
+                        p.bet_to_be_called = (float)Math.Round(p.bet_to_be_called, 2);
+                    }
                 }
             }
 

@@ -33,19 +33,32 @@ namespace PokerShowdown_WPF
             }
             catch (Exception ex)
             {
-                string err = String.Format("Exception: {0}\n", ex.Message);
-                Logger.getInstance().Log(err);
-                MessageBox.Show(err);
+                ShowError(ex);
             }
         }
 
-        // The totals row, first in the list, has no showdowns of its own
+        private static void ShowError(Exception ex)
+        {
+            string err = String.Format("Exception: {0}\n", ex.Message);
+            Logger.getInstance().Log(err);
+            MessageBox.Show(err);
+        }
+
+        // The totals row, first in the list, has no showdowns of its own. A row of the period
+        // shown before another was chosen is not in the chosen period's map until Calculate.
         private void StatsGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            CumulativeStats cs = StatsGrid.SelectedItem as CumulativeStats;
-            if (cs != null && cs != ViewModel.CumulativeStats[0])
+            try
             {
-                ViewModel.ApplyFiltersCommand.Execute(cs);
+                CumulativeStats cs = StatsGrid.SelectedItem as CumulativeStats;
+                if (cs != null && cs != ViewModel.CumulativeStats[0])
+                {
+                    ViewModel.ApplyFiltersCommand.Execute(cs);
+                }
+            }
+            catch (Exception ex)
+            {
+                ShowError(ex);
             }
         }
 
