@@ -237,16 +237,17 @@ namespace PokerShowdown_WPF
                 }
                 else if ((m = Matches(RegExBoard, line)) != null)
                 {
-                    if (NextRound(current_game, m) == GameRound.Flop)
+                    GameRound next_round = NextRound(current_game, m);
+                    if (next_round == GameRound.Flop)
                     {
                         current_game.board.AddRange(new string[] { m[0].Groups[2].Value, m[0].Groups[3].Value, m[0].Groups[4].Value });
                         current_game.number_saw_flop = current_game.players.Values.Count(x => x.folded == 0);
                         current_game.round = GameRound.Flop;
                     }
-                    else if (NextRound(current_game, m) != current_game.round)
+                    else if (next_round != current_game.round)
                     {
                         current_game.board.Add(m[0].Groups[6].Value);
-                        current_game.round = NextRound(current_game, m);
+                        current_game.round = next_round;
                     }
                 }
                 else if ((m = Matches(RegExPlayerActions, line)) != null)
@@ -308,11 +309,12 @@ namespace PokerShowdown_WPF
 
                 if ((m = Matches(RegExBoard, line)) != null)
                 {
-                    if (NextRound(current_game, m) != current_game.round)
+                    GameRound next_round = NextRound(current_game, m);
+                    if (next_round != current_game.round)
                     {
                         _model.EvaluateBadBeat(current_game);
                         _model.EvaluateRIBH(current_game, true);
-                        current_game.round = NextRound(current_game, m);
+                        current_game.round = next_round;
 
                         foreach (Player p in current_game.players.Values)
                         {
