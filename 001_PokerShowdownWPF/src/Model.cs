@@ -837,7 +837,7 @@ namespace PokerShowdown_WPF
                 throw new Exception("Call amount inconsistent");
             }
 
-            current_player._chip_count -= call_amount;
+            current_player._chip_count = (float)Math.Round(current_player._chip_count - call_amount, 2);
             current_player.bet_to_be_called -= call_amount;
 
             if (current_player._chip_count == 0)
@@ -859,7 +859,7 @@ namespace PokerShowdown_WPF
 
         public void ProcessBet(Game current_game, float bet_amount, Player current_player)
         {
-            current_player._chip_count -= bet_amount;
+            current_player._chip_count = (float)Math.Round(current_player._chip_count - bet_amount, 2);
 
             if (current_player._chip_count == 0)
             {
