@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -35,7 +36,7 @@ namespace PokerShowdown_WPF
         public Regex RegExPlayerSeats;
         // Groups: 1 name, 2 and 3 the hole cards
         public Regex RegExDealtTo;
-        // Groups: 1 name, 2 action, 3 amount or card
+        // Groups: 1 name, 2 action, 3 amount, 6 a dealt card
         public Regex RegExPlayerActions;
         // Groups: 1 FLOP, TURN or RIVER, 2 to 4 the flop, 5 the turn on the river line, 6 the new card
         public Regex RegExBoard;
@@ -65,7 +66,7 @@ namespace PokerShowdown_WPF
         protected void ReadGameID(Game current_game, MatchCollection matches)
         {
             current_game.game_id = Convert.ToInt64(matches[0].Groups[1].Value);
-            current_game.amt_bb = Convert.ToSingle(matches[0].Groups[3].Value);
+            current_game.amt_bb = Convert.ToSingle(matches[0].Groups[3].Value, CultureInfo.InvariantCulture);
         }
 
         // The hand is dated when it ended
@@ -93,7 +94,7 @@ namespace PokerShowdown_WPF
         {
             if (Backwards_Compatible_Mode == 1)
             {
-                _model.ProcessCall(current_game, Convert.ToSingle(gc[3].Value), FindPlayer(current_game, gc[1].Value));
+                _model.ProcessCall(current_game, Convert.ToSingle(gc[3].Value, CultureInfo.InvariantCulture), FindPlayer(current_game, gc[1].Value));
             }
         }
 
@@ -201,7 +202,7 @@ namespace PokerShowdown_WPF
             if (groups.Count > 5)
             {
                 current_game.game_id = Convert.ToInt64(groups[2].Value);
-                current_game.amt_bb = Convert.ToSingle(groups[4].Value);
+                current_game.amt_bb = Convert.ToSingle(groups[4].Value, CultureInfo.InvariantCulture);
             }
             current_game.timestamp = ParseTimestamp(groups[groups.Count - 1].Value);
             if (groups[1].Value.StartsWith("Full Tilt", StringComparison.OrdinalIgnoreCase))
@@ -226,7 +227,7 @@ namespace PokerShowdown_WPF
                     GroupCollection gc = m[0].Groups;
                     if (!gc[4].Success || gc[4].Value.Length == 0)
                     {
-                        Player p = new Player(gc[2].Value, current_game.site, Convert.ToSingle(gc[3].Value), Convert.ToInt32(gc[1].Value));
+                        Player p = new Player(gc[2].Value, current_game.site, Convert.ToSingle(gc[3].Value, CultureInfo.InvariantCulture), Convert.ToInt32(gc[1].Value));
                         p.amt_before = p._chip_count;
                         current_game.players[p._player_name] = p;
                     }
@@ -268,7 +269,7 @@ namespace PokerShowdown_WPF
                 if ((m = Matches(RegExPlayerCollects, line)) != null && current_game.players.ContainsKey(m[0].Groups[1].Value))
                 {
                     Player p = current_game.players[m[0].Groups[1].Value];
-                    p.amount_collected += Convert.ToSingle(m[0].Groups[2].Value);
+                    p.amount_collected += Convert.ToSingle(m[0].Groups[2].Value, CultureInfo.InvariantCulture);
                     p.won_game = 1;
                 }
             }

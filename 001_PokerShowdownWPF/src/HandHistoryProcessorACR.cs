@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace PokerShowdown_WPF
@@ -22,8 +23,9 @@ namespace PokerShowdown_WPF
             RegExPlayerSeats = new Regex(@"^Seat ([0-9]+): (.*?) \(\$?([0-9\.]+)\)\.?$", RegexOptions.IgnoreCase);
             RegExDealtTo = null;
 
-            // Amounts come in parentheses and dealt cards in brackets, both as group 3
-            RegExPlayerActions = new Regex(@"^Player (.*?) (has small blind|has big blind|posts|folds|bets|raises|calls|checks|allin|received a card\.|received card:) ?(?:[\(\[]\$?([0-9a-zA-Z\.]+)[\)\]])?$", RegexOptions.IgnoreCase);
+            // Amounts come in parentheses as group 3 and dealt cards in brackets as group 6, the
+            // groups that the PS hook reads
+            RegExPlayerActions = new Regex(@"^Player (.*?) (has small blind|has big blind|posts|folds|bets|raises|calls|checks|allin|received a card\.|received card:) ?(?:\(\$?([0-9\.]+)\)|\[(?<6>[0-9a-zA-Z]+)\])?$", RegexOptions.IgnoreCase);
 
             RegExPlayerShows = new Regex(@"^Player (.*?) shows: .*\[([0-9a-zA-Z]*) ([0-9a-zA-Z]*)\].*$", RegexOptions.IgnoreCase);
             RegExPlayerMucks = new Regex(@"^Player (.*?) mucks.*$", RegexOptions.IgnoreCase);
@@ -59,7 +61,7 @@ namespace PokerShowdown_WPF
                     {
                         Player p = FindPlayer(current_game, gc[1].Value);
                         float call_amt = p.bet_to_be_called;
-                        ProcessRaise(current_game, p, call_amt, Convert.ToSingle(gc[3].Value) - call_amt);
+                        ProcessRaise(current_game, p, call_amt, Convert.ToSingle(gc[3].Value, CultureInfo.InvariantCulture) - call_amt);
                     }
                     break;
                 default:

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace PokerShowdown_WPF
@@ -38,7 +39,7 @@ namespace PokerShowdown_WPF
                     // An all-in ante doesn't set the table's ante
                     if (!gc[4].Success)
                     {
-                        current_game.amt_ante = Convert.ToSingle(gc[3].Value);
+                        current_game.amt_ante = Convert.ToSingle(gc[3].Value, CultureInfo.InvariantCulture);
                     }
                     goto case "posts the small blind of";
                 case "posts the small blind of":
@@ -52,7 +53,7 @@ namespace PokerShowdown_WPF
                         Player p = FindPlayer(current_game, gc[1].Value);
                         float call_amt = p.bet_to_be_called;
                         float put_in = p.available_chips - p._chip_count - (current_game.round == GameRound.Preflop ? current_game.amt_ante : 0);
-                        ProcessRaise(current_game, p, call_amt, Convert.ToSingle(gc[3].Value) - put_in - call_amt);
+                        ProcessRaise(current_game, p, call_amt, Convert.ToSingle(gc[3].Value, CultureInfo.InvariantCulture) - put_in - call_amt);
                     }
                     break;
                 default:

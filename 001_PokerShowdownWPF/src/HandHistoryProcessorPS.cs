@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Security.Cryptography;
@@ -95,7 +96,7 @@ namespace PokerShowdown_WPF
                     case "posts the ante":
                         if (gc[3].Success)
                         {
-                            amt = Convert.ToSingle(gc[3].Value);
+                            amt = Convert.ToSingle(gc[3].Value, CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -119,7 +120,7 @@ namespace PokerShowdown_WPF
                     case "posts small blind":
                         if (gc[3].Success)
                         {
-                            amt = Convert.ToSingle(gc[3].Value);
+                            amt = Convert.ToSingle(gc[3].Value, CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -135,7 +136,7 @@ namespace PokerShowdown_WPF
                     case "posts big blind":
                         if (gc[3].Success)
                         {
-                            amt = Convert.ToSingle(gc[3].Value);
+                            amt = Convert.ToSingle(gc[3].Value, CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -161,7 +162,7 @@ namespace PokerShowdown_WPF
 
                         if (gc[3].Success)
                         {
-                            amt = Convert.ToSingle(gc[3].Value);
+                            amt = Convert.ToSingle(gc[3].Value, CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -184,12 +185,19 @@ namespace PokerShowdown_WPF
                             break;
                         }
 
-                        if (gc[3].Success)
+                        if (gc[3].Success && gc[3].Value.Length > 0)
                         {
                             // The first figure of "raises X to Y" is the raise increment, not the
                             // total. Example: facing $2, "raises $2 to $4" gives a call of 2 and a
                             // raise of 2.
-                            amt = Convert.ToSingle(gc[3].Value);
+                            amt = Convert.ToSingle(gc[3].Value, CultureInfo.InvariantCulture);
+                        }
+                        else if (gc[5].Success && gc[5].Value.Length > 0)
+                        {
+                            // "raises to Y" gives only the player's total in the round, antes
+                            // aside: what was already put in this round and what is owed are
+                            // taken off. Example: facing $2, "raises to $6" gives a raise of 4.
+                            amt = Convert.ToSingle(gc[5].Value, CultureInfo.InvariantCulture) - (p.available_chips - p._chip_count - (current_game.round == GameRound.Preflop ? current_game.amt_ante : 0)) - p.bet_to_be_called;
                         }
                         else
                         {
@@ -217,7 +225,7 @@ namespace PokerShowdown_WPF
 
                         if (gc[3].Success)
                         {
-                            amt = Convert.ToSingle(gc[3].Value);
+                            amt = Convert.ToSingle(gc[3].Value, CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -249,7 +257,7 @@ namespace PokerShowdown_WPF
 
                         if (gc[3].Success)
                         {
-                            amt = Convert.ToSingle(gc[3].Value);
+                            amt = Convert.ToSingle(gc[3].Value, CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -305,14 +313,14 @@ namespace PokerShowdown_WPF
                     case "received card:":
                         // Dealt to processing does not give us the player_id, so we have to put it here
                         // Only add it if we haven't already added it
-                        if(gc[3].Success && !String.IsNullOrEmpty(gc[3].Value))
+                        if(gc[6].Success && !String.IsNullOrEmpty(gc[6].Value))
                         {
                             // "10" is turned into "T" before both the check and the add, so "10h"
                             // and "Th" count as one card. current_game.players[player] is the same
                             // player as p.
-                            if(!(current_game.players[player].hole_cards.Contains(gc[3].Value.Replace("10", "T"))))
+                            if(!(current_game.players[player].hole_cards.Contains(gc[6].Value.Replace("10", "T"))))
                             {
-                                current_game.players[player].hole_cards.Add(gc[3].Value.Replace("10", "T"));
+                                current_game.players[player].hole_cards.Add(gc[6].Value.Replace("10", "T"));
                             }
                         }
 

@@ -9,6 +9,7 @@ using System.Text.RegularExpressions;
 using System.Data;
 using System.Data.SqlServerCe;
 using System.Diagnostics;
+using System.Globalization;
 using Npgsql;        // For PostgreSQL Access
 using NpgsqlTypes;   // For PostgreSQL Access
 
@@ -97,9 +98,11 @@ namespace PokerShowdown_WPF
             {
                 update_pb = x => { _vm.Progress = x; };
 
-                ReadOddsLookup();
-
+                // The database comes first, so that it is there even when the odds file can't
+                // be read.
                 ps_database = new PS_DB_SQLCE2();
+
+                ReadOddsLookup();
 
             }
             catch (Exception e)
@@ -353,12 +356,11 @@ namespace PokerShowdown_WPF
                         if (values.Length >= 5)
                         {
                             ProbabilitiesHU odds = new ProbabilitiesHU();
-                            // Convert.ToSingle parses with the current culture, so the decimal
-                            // separator in the file must match it.
-                            odds.ex_wp_p1 = Convert.ToSingle(values[1]);
-                            odds.ex_eq_p1 = Convert.ToSingle(values[2]);
-                            odds.ex_wp_p2 = Convert.ToSingle(values[3]);
-                            odds.ex_eq_p2 = Convert.ToSingle(values[4]);
+                            // The file's decimal separator is a dot, whatever the culture.
+                            odds.ex_wp_p1 = Convert.ToSingle(values[1], CultureInfo.InvariantCulture);
+                            odds.ex_eq_p1 = Convert.ToSingle(values[2], CultureInfo.InvariantCulture);
+                            odds.ex_wp_p2 = Convert.ToSingle(values[3], CultureInfo.InvariantCulture);
+                            odds.ex_eq_p2 = Convert.ToSingle(values[4], CultureInfo.InvariantCulture);
 
                             prob_lookup[key] = odds;
 
@@ -421,7 +423,7 @@ namespace PokerShowdown_WPF
                         {
                             // The newest file by LastWriteTime in the whole folder is kept in
                             // place below, even when it is not in fileEntries. It is matched by
-                            // name with Contains.
+                            // file name.
                             last_file_processed = (
                                                     from f in
                                                         (
@@ -483,7 +485,7 @@ namespace PokerShowdown_WPF
                                     //the last file the sites have open for writing, so for PT
                                     //don't cleanup the last file in the directory unless
                                     //the rescan checkbox is checked
-                                    if (file_to_process.Contains(last_file_processed) ||
+                                    if (Path.GetFileName(file_to_process) == last_file_processed ||
                                         my_directory.Rescan)
                                     {
                                         delete_original_file = false;
@@ -627,7 +629,7 @@ namespace PokerShowdown_WPF
 
                 TimeSpan ts = sw.Elapsed;
                 results.processing_time = ts;
-                results.games_per_second = (float) results.total_number_games / ((ts.Minutes * 60) + ts.Seconds);
+                results.games_per_second = (float)(results.total_number_games / ts.TotalSeconds);
                 results.cache_hits = cache_hits;
                 results.cache_misses = cache_misses;
                 results.cache_hit_percentage = (float)cache_hits * 100f / ((float)cache_hits + (float)cache_misses);
@@ -1394,9 +1396,8 @@ namespace PokerShowdown_WPF
                 if (entry.Value == 2)
                     pairs++;
             }
-            // Exactly two ranks held twice are needed. Three pairs on the river are not treated as
-            // two pair.
-            if (pairs == 2)
+            // Two or more ranks held twice; three pairs on the river play as two pair.
+            if (pairs >= 2)
             {
                 result = true;
             }
@@ -1624,6 +1625,12 @@ namespace PokerShowdown_WPF
                 }
                 if (count == 3)
                 {
+                    // A second set of trips plays as the pair
+                    if (has_three)
+                    {
+                        has_pair = true;
+                        pair_rank = three_rank;
+                    }
                     has_three = true;
                     three_rank = entry.Key;
                 }
@@ -1691,10 +1698,14 @@ namespace PokerShowdown_WPF
             bool result = false;
 
 
-            // This tests for a straight and a flush separately, not for five cards that are both.
-            if (isStraight(hole_cards, board) && isFlush(hole_cards, board))
+            // The straight must be made of the flush's cards, so each suit's cards are tested alone.
+            foreach (List<string> suited in hole_cards.Concat(board).Where(card => !System.String.IsNullOrEmpty(card))
+                                                   .GroupBy(card => card_suit[card]).Select(g => g.ToList()))
             {
-                result = true;
+                if (isStraight(suited, new List<string>()) && isFlush(suited, new List<string>()))
+                {
+                    result = true;
+                }
             }
 
             return result;
@@ -2194,7 +2205,7 @@ namespace PokerShowdown_WPF
             {
                 result.NS += entry.NS;
                 result.NW += entry.NW;
-                result.NAS += entry.NAS;
+                result.NAS += entry.NAS * entry.NS;
                 // Averages are re-weighted by their counts, so the totals are true weighted means.
                 // PC and the luck factors are plain means over entries.
                 result.AEXWP += entry.AEXWP * entry.NS;
@@ -2226,6 +2237,7 @@ namespace PokerShowdown_WPF
             if (result.NSO_O != 0) result.SOP = ((float)result.NSO * 100) / result.NSO_O;
             if (entries != 0) result.PC = result.PC / entries;
             if (result.NS != 0) result.AEXWP = result.AEXWP / result.NS;
+            if (result.NS != 0) result.NAS = result.NAS / result.NS;
             // The totals row has no standard deviation, so -1 marks the value as not available.
             result.SD = -1;
             result.NSD = -1;

@@ -52,10 +52,9 @@ namespace PokerShowdown_WPF
 
         public override string ToString()
         {
-            // Minutes and Seconds are components, not totals, so hours drop out: 1:05:03 prints as
-            // "05 minutes, 03 seconds". The hit percentage is printed as stored, with six decimals
-            // and no scaling.
-            return string.Format("Processing Time: {0:00} minutes, {1:00} seconds, for {2} games ({3} games/sec)\n", processing_time.Minutes, processing_time.Seconds, total_number_games, games_per_second) +
+            // The minutes are the whole run's, hours included: 1:05:03 prints as "65 minutes, 03
+            // seconds". The hit percentage is printed as stored, with six decimals and no scaling.
+            return string.Format("Processing Time: {0:00} minutes, {1:00} seconds, for {2} games ({3} games/sec)\n", (int)processing_time.TotalMinutes, processing_time.Seconds, total_number_games, games_per_second) +
                 string.Format("Cache Hits: {0}, Cache Misses: {1} ({2:F6}% hit percentage)\n", cache_hits, cache_misses, cache_hit_percentage) +
                 string.Format("Number Files Processed: {0}\n", number_files_processed) + string.Format("Number Files Moved: {0}\n", number_files_moved) +
                 string.Format("Number Games (that went to showdown) Found: {0}\n", number_showdowns_found) + string.Format("Number Showdowns To Be Added: {0}\n", number_showdowns_to_be_added) +

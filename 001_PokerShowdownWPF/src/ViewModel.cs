@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Collections.ObjectModel;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.IO;
@@ -10,6 +11,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using System.Linq;
+using System.Runtime.Remoting.Messaging;
 
 namespace PokerShowdown_WPF
 {
@@ -86,8 +88,9 @@ namespace PokerShowdown_WPF
         private string app_settings_path;
         public Dictionary<string, Showdown> all_showdowns;
         private Dictionary<string, Showdown> all_showdowns_post_processed;
-        private Dictionary<ViewMode, Dictionary<Tuple<string, string, string>, Dictionary<string, CumulativeStats>>> all_cs_per_period = new Dictionary<ViewMode, Dictionary<Tuple<string, string, string>, Dictionary<string, CumulativeStats>>>();
-        private Dictionary<ViewMode, Dictionary<Tuple<string, string, string>, Dictionary<string, Showdown>>> all_showdowns_per_period = new Dictionary<ViewMode, Dictionary<Tuple<string, string, string>, Dictionary<string, Showdown>>>();
+        // Written by the stats rebuild on a pool thread while the UI thread reads them
+        private ConcurrentDictionary<ViewMode, Dictionary<Tuple<string, string, string>, Dictionary<string, CumulativeStats>>> all_cs_per_period = new ConcurrentDictionary<ViewMode, Dictionary<Tuple<string, string, string>, Dictionary<string, CumulativeStats>>>();
+        private ConcurrentDictionary<ViewMode, Dictionary<Tuple<string, string, string>, Dictionary<string, Showdown>>> all_showdowns_per_period = new ConcurrentDictionary<ViewMode, Dictionary<Tuple<string, string, string>, Dictionary<string, Showdown>>>();
         private Dictionary<ViewMode, List<CumulativeStats>> cumulative_stats_lists = new Dictionary<ViewMode, List<CumulativeStats>>();
 
         Action<int> update_pb;
@@ -251,7 +254,8 @@ namespace PokerShowdown_WPF
         /// Runs CalculateCumulativeStatsSync on a thread-pool thread through delegate BeginInvoke,
         /// so the completion callback also runs off the UI thread. ApplyFilters is marshalled back
         /// through the Dispatcher because it writes dependency properties, and a DependencyObject
-        /// may only be touched from its owning thread.
+        /// may only be touched from its owning thread. EndInvoke rethrows what the rebuild threw,
+        /// which is then shown instead of filtering on stale data.
         /// </summary>
         public void CalculateCumulativeStatsAsync()
         {
@@ -264,6 +268,7 @@ namespace PokerShowdown_WPF
                         {
                         }
                         while (!ar.IsCompleted);
+                        ((Action<List<ViewMode>>)((AsyncResult)ar).AsyncDelegate).EndInvoke(ar);
 
                         Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                         {
@@ -519,7 +524,8 @@ namespace PokerShowdown_WPF
                                 }
 
                                 Logger.getInstance().Log(s);
-                                this.CalculateCumulativeStatsAsync();
+                                // ViewModes is read on the UI thread, which owns it
+                                Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => { this.CalculateCumulativeStatsAsync(); }));
                             }), null);
                     }
                 }
@@ -560,7 +566,7 @@ namespace PokerShowdown_WPF
                             }
 
                             Logger.getInstance().Log(s);
-                            this.CalculateCumulativeStatsAsync();
+                            Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => { this.CalculateCumulativeStatsAsync(); }));
                         }), null);
                 }
             }
