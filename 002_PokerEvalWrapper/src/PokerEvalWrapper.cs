@@ -152,6 +152,10 @@ namespace PokerEvalWrapper
 			Module1.delete((void*)m_deadCards, 8u);
 			Module1.delete((void*)m_commonCards, 8u);
 			Module1.delete((void*)m_playerCards, 8u);
+			// Cleared, so that a second release deletes null, which frees nothing
+			m_deadCards = null;
+			m_commonCards = null;
+			m_playerCards = null;
 		}
 
 		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)

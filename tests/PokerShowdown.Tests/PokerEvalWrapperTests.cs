@@ -98,5 +98,15 @@ namespace PokerShowdown.Tests
             Exception twice = Assert.ThrowsAny<Exception>(() => Calculate("As Kd Kd Kc", 4));
             Assert.Contains("Kd", twice.Message);
         }
+
+        [Fact]
+        public void DisposingTwiceFreesTheCardMasksOnce()
+        {
+            PokerEvalWrapper.PokerEvalWrapper poker_eval = new PokerEvalWrapper.PokerEvalWrapper();
+            poker_eval.Dispose();
+            poker_eval.Dispose();
+            // A new wrapper has card masks of its own
+            Assert.Equal(100f, Calculate("As Kd 9c 9d -- 2c 7d 9h Js 3s", 10)[1].expected_equity);
+        }
     }
 }
