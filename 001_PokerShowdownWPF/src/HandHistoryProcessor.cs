@@ -110,6 +110,12 @@ namespace PokerShowdown_WPF
             }
         }
 
+        // What the player has put in this round so far, antes aside
+        protected static float PutInThisRound(Game current_game, Player p)
+        {
+            return p.available_chips - p._chip_count - (current_game.round == GameRound.Preflop ? current_game.amt_ante : 0);
+        }
+
         // The first date (year first, "/" or "-") and time in the text
         protected static DateTime ParseTimestamp(string text)
         {

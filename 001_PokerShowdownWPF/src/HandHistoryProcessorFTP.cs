@@ -52,7 +52,7 @@ namespace PokerShowdown_WPF
                     {
                         Player p = FindPlayer(current_game, gc[1].Value);
                         float call_amt = p.bet_to_be_called;
-                        float put_in = p.available_chips - p._chip_count - (current_game.round == GameRound.Preflop ? current_game.amt_ante : 0);
+                        float put_in = PutInThisRound(current_game, p);
                         ProcessRaise(current_game, p, call_amt, Convert.ToSingle(gc[3].Value, CultureInfo.InvariantCulture) - put_in - call_amt);
                     }
                     break;

@@ -197,7 +197,7 @@ namespace PokerShowdown_WPF
                             // "raises to Y" gives only the player's total in the round, antes
                             // aside: what was already put in this round and what is owed are
                             // taken off. Example: facing $2, "raises to $6" gives a raise of 4.
-                            amt = Convert.ToSingle(gc[5].Value, CultureInfo.InvariantCulture) - (p.available_chips - p._chip_count - (current_game.round == GameRound.Preflop ? current_game.amt_ante : 0)) - p.bet_to_be_called;
+                            amt = Convert.ToSingle(gc[5].Value, CultureInfo.InvariantCulture) - PutInThisRound(current_game, p) - p.bet_to_be_called;
                         }
                         else
                         {
