@@ -24,9 +24,9 @@ namespace PokerEvalWrapper
 
 		public unsafe PokerEvalWrapper()
 		{
-			m_deadCards = (StdDeck_CardMask*)Module1.@new(8u);
-			m_commonCards = (StdDeck_CardMask*)Module1.@new(8u);
-			m_playerCards = (StdDeck_CardMask*)Module1.@new(8u);
+			m_deadCards = (StdDeck_CardMask*)Marshal.AllocHGlobal(sizeof(StdDeck_CardMask)).ToPointer();
+			m_commonCards = (StdDeck_CardMask*)Marshal.AllocHGlobal(sizeof(StdDeck_CardMask)).ToPointer();
+			m_playerCards = (StdDeck_CardMask*)Marshal.AllocHGlobal(sizeof(StdDeck_CardMask)).ToPointer();
 		}
 
 		/// <summary>
@@ -149,19 +149,19 @@ namespace PokerEvalWrapper
 
 		private unsafe void ReleaseCardMasks()
 		{
-			Module1.delete((void*)m_deadCards, 8u);
-			Module1.delete((void*)m_commonCards, 8u);
-			Module1.delete((void*)m_playerCards, 8u);
-			// Cleared, so that a second release deletes null, which frees nothing
+			Marshal.FreeHGlobal((IntPtr)m_deadCards);
+			Marshal.FreeHGlobal((IntPtr)m_commonCards);
+			Marshal.FreeHGlobal((IntPtr)m_playerCards);
+			// Cleared, so that a second release frees null, which does nothing
 			m_deadCards = null;
 			m_commonCards = null;
 			m_playerCards = null;
 		}
 
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		protected virtual void Dispose(bool disposing)
 		{
 			// Only explicit disposal frees the buffers; false releases nothing.
-			if (A_0)
+			if (disposing)
 			{
 				ReleaseCardMasks();
 			}
