@@ -52,14 +52,14 @@ namespace PokerShowdown_WPF
             _model = model;
         }
 
-        protected virtual void ProcessGameID(Game current_game, MatchCollection Matches_RegExGameTimestampStart)
+        protected virtual void ProcessGameID(Game current_game, MatchCollection Matches_RegExGameID)
         {
-            ReadGameID(current_game, Matches_RegExGameTimestampStart);
+            ReadGameID(current_game, Matches_RegExGameID);
         }
 
-        protected virtual void ProcessTimestampEnd(Game current_game, MatchCollection Matches_RegExGameTimestampStart, ProcessingResults results)
+        protected virtual void ProcessTimestampEnd(Game current_game, MatchCollection Matches_RegExGameTimestampEnd, ProcessingResults results)
         {
-            ReadTimestampEnd(current_game, Matches_RegExGameTimestampStart);
+            ReadTimestampEnd(current_game, Matches_RegExGameTimestampEnd);
         }
 
         // Groups: 1 the hand number, 3 the big blind

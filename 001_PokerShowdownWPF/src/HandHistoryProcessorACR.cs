@@ -32,14 +32,14 @@ namespace PokerShowdown_WPF
             RegExPlayerCollects = new Regex(@"^Player (.*?) (?:shows|mucks|does not show).*Collects: \$?([0-9]+(?:\.[0-9]+)?).*$", RegexOptions.IgnoreCase);
         }
 
-        protected override void ProcessGameID(Game current_game, MatchCollection Matches_RegExGameTimestampStart)
+        protected override void ProcessGameID(Game current_game, MatchCollection Matches_RegExGameID)
         {
-            ReadGameID(current_game, Matches_RegExGameTimestampStart);
+            ReadGameID(current_game, Matches_RegExGameID);
         }
 
-        protected override void ProcessTimestampEnd(Game current_game, MatchCollection Matches_RegExGameTimestampStart, ProcessingResults results)
+        protected override void ProcessTimestampEnd(Game current_game, MatchCollection Matches_RegExGameTimestampEnd, ProcessingResults results)
         {
-            ReadTimestampEnd(current_game, Matches_RegExGameTimestampStart);
+            ReadTimestampEnd(current_game, Matches_RegExGameTimestampEnd);
         }
 
         /// <summary>

@@ -57,7 +57,7 @@ namespace PokerShowdown_WPF
         /// Left empty: this override replaces the base hook, so nothing is done with the matches
         /// here.
         /// </summary>
-        protected override void ProcessGameID(Game current_game, MatchCollection Matches_RegExGameTimestampStart)
+        protected override void ProcessGameID(Game current_game, MatchCollection Matches_RegExGameID)
         {
         }
 
@@ -65,7 +65,7 @@ namespace PokerShowdown_WPF
         /// Left empty: this override replaces the base hook, so nothing is done with the matches
         /// here.
         /// </summary>
-        protected override void ProcessTimestampEnd(Game current_game, MatchCollection Matches_RegExGameTimestampStart, ProcessingResults results)
+        protected override void ProcessTimestampEnd(Game current_game, MatchCollection Matches_RegExGameTimestampEnd, ProcessingResults results)
         {
         }
 
