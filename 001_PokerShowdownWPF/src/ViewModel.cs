@@ -187,9 +187,9 @@ namespace PokerShowdown_WPF
         }
         public void GetShowdownsFromDBSync()
         {
-            List<string> playerNames = new List<string>();
+            List<string> exceptions = new List<string>();
 
-            Dictionary<string, Showdown> db_showdowns = this._model.GetShowdownsFromDB(playerNames);
+            Dictionary<string, Showdown> db_showdowns = this._model.GetShowdownsFromDB(exceptions);
             this.all_showdowns = db_showdowns;
             // The post-processing is sent to the UI thread because DetermineIfShowdownExcluded
             // reads ExcludeMucked and the other option dependency properties, which throw when
@@ -199,14 +199,14 @@ namespace PokerShowdown_WPF
             // flags set above are therefore what CalculateCumulativeStatsSync later reads.
             this.all_showdowns_post_processed = db_showdowns;
 
-            var playerNames2 = new List<string>();
-            playerNames2.Add(String.Empty);
+            var playerNames = new List<string>();
+            playerNames.Add(String.Empty);
             // The empty first entry stands for "no player filter". ApplyFilters skips filtering on
             // an empty name.
-            var pn2 = all_showdowns.Select(x => x.Value.PlayerName).Distinct().ToList();
-            pn2.Sort();
-            playerNames2.AddRange(pn2);
-            Application.Current.Dispatcher.Invoke(update_player_list, DispatcherPriority.Normal, playerNames2);
+            var db_player_names = all_showdowns.Select(x => x.Value.PlayerName).Distinct().ToList();
+            db_player_names.Sort();
+            playerNames.AddRange(db_player_names);
+            Application.Current.Dispatcher.Invoke(update_player_list, DispatcherPriority.Normal, playerNames);
         }
         public void DetermineMyPlayerName()
         {
@@ -214,19 +214,19 @@ namespace PokerShowdown_WPF
             // Reads the Per Month entries (ViewModes[1]), so CalculateCumulativeStatsSync must
             // have run first or the lookup throws. The name taken is from the first row in
             // CumulativeStats' own sort order. It stays empty when there are no rows.
-            var cs = all_cs_per_period[ViewModes[1]].Values.ToList();
-            var cscs = new List<CumulativeStats>();
-            foreach (var x4 in cs)
+            var cs_dicts = all_cs_per_period[ViewModes[1]].Values.ToList();
+            var cs_list = new List<CumulativeStats>();
+            foreach (var cs_dict in cs_dicts)
             {
-                foreach (var x5 in x4)
+                foreach (var kvp in cs_dict)
                 {
-                    cscs.Add(x5.Value);
+                    cs_list.Add(kvp.Value);
                 }
             }
-            cscs.Sort();
-            if (cscs != null && cscs.Count > 0)
+            cs_list.Sort();
+            if (cs_list != null && cs_list.Count > 0)
             {
-                my_name = cscs[0].PlayerName;
+                my_name = cs_list[0].PlayerName;
             }
             MyPlayerName = my_name;
         }
@@ -288,7 +288,6 @@ namespace PokerShowdown_WPF
         /// </summary>
         public void CalculateCumulativeStatsSync(List<ViewMode> vms)
         {
-            var playerNames = new List<string>();
             foreach (var v in vms)
             {
                 var cs_per_period = new Dictionary<Tuple<string, string, string>, Dictionary<string, CumulativeStats>>();
@@ -441,7 +440,7 @@ namespace PokerShowdown_WPF
                             MatchCollection m = r.Matches(line);
                             if (m.Count > 0)
                             {
-                                string path = Convert.ToString(m[0].Groups[2].Value);
+                                string path = m[0].Groups[2].Value;
                                 bool enable = Convert.ToBoolean(m[0].Groups[1].Value);
                                 WatchFolders.Add(new WatchFolder(path, enable));
                             }
@@ -581,7 +580,6 @@ namespace PokerShowdown_WPF
         public void ProcessHandHistoriesAsync(object parameter)
         {
             var results = new ProcessingResults();
-            var pnl = new List<CumulativeStats>();
             // Import is refused when the loaded showdown count exceeds FREE_VERSION_LIMITATION
             // (5000). The count is from before this import, so one run can still push it past the
             // limit.
@@ -605,8 +603,7 @@ namespace PokerShowdown_WPF
                 new Action<List<WatchFolderInfo>, ProcessingResults>((x, y) => this._model.ProcessHandHistoriesAsync(x, y)).
                     BeginInvoke(list_wfi, results, new AsyncCallback((IAsyncResult ar) =>
                     {
-                        // The third format argument has no placeholder and is ignored.
-                        var processingResults = String.Format("Processing Results:\n{0}", results.ToString(), "Processing Results");
+                        var processingResults = String.Format("Processing Results:\n{0}", results.ToString());
                         Logger.getInstance().Log(processingResults);
                         MessageBox.Show(processingResults);
 
