@@ -632,7 +632,7 @@ namespace PokerShowdown_WPF
                 results.games_per_second = (float)(results.total_number_games / ts.TotalSeconds);
                 results.cache_hits = cache_hits;
                 results.cache_misses = cache_misses;
-                results.cache_hit_percentage = (float)cache_hits * 100f / ((float)cache_hits + (float)cache_misses);
+                results.cache_hit_percentage = cache_hits * 100f / (cache_hits + cache_misses);
 
             }
             catch (Exception e)
@@ -697,7 +697,7 @@ namespace PokerShowdown_WPF
                 results.games_per_second = (float)results.total_number_games / ((ts.Minutes * 60) + ts.Seconds);
                 results.cache_hits = cache_hits;
                 results.cache_misses = cache_misses;
-                results.cache_hit_percentage = (float)cache_hits * 100f / ((float)cache_hits + (float)cache_misses);
+                results.cache_hit_percentage = cache_hits * 100f / (cache_hits + cache_misses);
 
                 str_val = String.Format("Processing Results:\n{0}", results.ToString());
                 Logger.getInstance().Log(str_val);
@@ -785,7 +785,7 @@ namespace PokerShowdown_WPF
                 results.games_per_second = (float)results.total_number_games / ((ts.Minutes * 60) + ts.Seconds);
                 results.cache_hits = cache_hits;
                 results.cache_misses = cache_misses;
-                results.cache_hit_percentage = (float)cache_hits * 100f / ((float)cache_hits + (float)cache_misses);
+                results.cache_hit_percentage = cache_hits * 100f / (cache_hits + cache_misses);
 
                 str_val = String.Format("Processing Results:\n{0}", results.ToString());
                 Logger.getInstance().Log(str_val);
@@ -1115,7 +1115,7 @@ namespace PokerShowdown_WPF
 
                                     // The chip weight is the pot the player could win, measured in
                                     // big blinds. Example: a 600 pot with a 20 big blind gives 30.
-                                    potential_suckee.suckout_chips_weight = ((float)potential_suckee.available_pot) / current_game.amt_bb;
+                                    potential_suckee.suckout_chips_weight = potential_suckee.available_pot / current_game.amt_bb;
 
                                     potential_suckee.suckout_factor = potential_suckee.suckout_odds_weight * 
                                         potential_suckee.suckout_chips_weight;
@@ -1142,7 +1142,7 @@ namespace PokerShowdown_WPF
                             // 50%, with a floor of 1. Example: 80% gives 30, and 51% gives 1.
                             bad_beat_player.bad_beat_odds_weight = bad_beat_player.expected_equity - BAD_BEAT_PERCENTAGE_LIMIT;
                             if (bad_beat_player.bad_beat_odds_weight < 1) bad_beat_player.bad_beat_odds_weight = 1;
-                            bad_beat_player.bad_beat_chips_weight = ((float)bad_beat_player.available_pot) / current_game.amt_bb;
+                            bad_beat_player.bad_beat_chips_weight = bad_beat_player.available_pot / current_game.amt_bb;
 
                             bad_beat_player.bad_beat_factor = bad_beat_player.bad_beat_odds_weight * 
                                 bad_beat_player.bad_beat_chips_weight;
@@ -1167,7 +1167,7 @@ namespace PokerShowdown_WPF
                                     bad_beat_player.opponent_expected_equity = 100 - bad_beat_player.rounds[(int)current_game.round]._expected_equity;
                                     bad_beat_player.bad_beat_odds_weight = bad_beat_player.expected_equity - BAD_BEAT_PERCENTAGE_LIMIT;
                                     if (bad_beat_player.bad_beat_odds_weight < 1) bad_beat_player.bad_beat_odds_weight = 1;
-                                    bad_beat_player.bad_beat_chips_weight = ((float)bad_beat_player.available_pot) / current_game.amt_bb;
+                                    bad_beat_player.bad_beat_chips_weight = bad_beat_player.available_pot / current_game.amt_bb;
 
                                     bad_beat_player.bad_beat_factor = bad_beat_player.bad_beat_odds_weight * 
                                         bad_beat_player.bad_beat_chips_weight;
@@ -2082,7 +2082,7 @@ namespace PokerShowdown_WPF
                 // deviation only here, after every showdown has been added.
                 float sqrt_val = (float)Math.Sqrt(cs.SD);
                 cs.SD = sqrt_val;
-                float abs_val = (float)Math.Abs(cs.NW - cs.EXNW);
+                float abs_val = Math.Abs(cs.NW - cs.EXNW);
                 float ratio = 0;
                 if (cs.SD != 0)
                 {
@@ -2096,10 +2096,10 @@ namespace PokerShowdown_WPF
                 // Index 34 is the last entry of m_confidenceLookup, which has 35 values. Ratios of
                 // 3.4 standard deviations or more are pinned there so the lookup cannot run past
                 // the end.
-                if (ceiling >= 34 || floor >= 34)
+                if (ceiling >= CONFIDENCE_TABLE_LOOKUP_SIZE - 1 || floor >= CONFIDENCE_TABLE_LOOKUP_SIZE - 1)
                 {
-                    ceiling = 34;
-                    floor = 34;
+                    ceiling = CONFIDENCE_TABLE_LOOKUP_SIZE - 1;
+                    floor = CONFIDENCE_TABLE_LOOKUP_SIZE - 1;
                 }
 
                 // Confidence is read from the table at the floor and ceiling of ratio*10 and the
@@ -2148,7 +2148,7 @@ namespace PokerShowdown_WPF
 
                 if (cs.BBP != 0 && cs.SOP != 0)
                 {
-                    lf2 = (float)cs.SOP / (float)cs.BBP;
+                    lf2 = cs.SOP / cs.BBP;
                     lf_weight_factor += (lf2 * lf2_weight);
                     lf_weight_total_weight += lf2_weight;
                 }
@@ -2156,9 +2156,6 @@ namespace PokerShowdown_WPF
 
                 if (cs.ABB_F != 0 && cs.ASO_F != 0)
                 {
-                    float floats_to_showdown = cs.ASO_F;
-                    float bb_called_floats = cs.ABB_F;
-                    float float_difference = Math.Abs(cs.ASO_F - cs.ABB_F);
                     float avg_floats = (cs.ASO_F + cs.ABB_F) / 2;
                     float sqz_ratio = cs.ASO_F / cs.ABB_F;
 
@@ -2272,10 +2269,8 @@ namespace PokerShowdown_WPF
         public void EvaluatePlayerOdds(Game current_game)
         {
             int cards_known = 0;
-            int max_players = 0;
             string hole_cards = String.Empty;
             List<List<string>> player_hole_cards = new List<List<string>>();
-            List<List<Tuple<byte, byte>>> player_hole_cards_byte = new List<List<Tuple<byte, byte>>>();
             int i = 0;
 
             foreach (KeyValuePair<string, Player> player_entity in current_game.players)
@@ -2286,26 +2281,13 @@ namespace PokerShowdown_WPF
                     string hand_combo = this_player.hole_cards[0] + " " + this_player.hole_cards[1];
                     string hand_combo_r = this_player.hole_cards[1] + " " + this_player.hole_cards[0];
 
-                    Tuple<byte, byte> hand_combo_byte = Tuple.Create(reverse_hand_lookup[this_player.hole_cards[0]], 
-                                                           reverse_hand_lookup[this_player.hole_cards[1]]);
-                    Tuple<byte, byte> hand_combo_r_byte = Tuple.Create(reverse_hand_lookup[this_player.hole_cards[1]],
-                                                         reverse_hand_lookup[this_player.hole_cards[0]]);
-
                     List<string> hand_combos = new List<string>();
-
-                    List<Tuple<byte, byte>> hand_combos_byte = new List<Tuple<byte, byte>>();
 
                     hand_combos.Add(hand_combo);
                     hand_combos.Add(hand_combo_r);
 
-                    hand_combos_byte.Add(hand_combo_byte);
-                    hand_combos_byte.Add(hand_combo_r_byte);
-
                     player_hole_cards.Add(hand_combos);
-                    player_hole_cards_byte.Add(hand_combos_byte);
                 }
-
-                max_players++;
             }
             
             cards_known = player_hole_cards.Count * 2;
@@ -2344,17 +2326,6 @@ namespace PokerShowdown_WPF
                 string hh6 = String.Format("{0} {1}", player_hole_cards[1][0], player_hole_cards[0][1]);
                 string hh7 = String.Format("{0} {1}", player_hole_cards[1][1], player_hole_cards[0][0]);
                 string hh8 = String.Format("{0} {1}", player_hole_cards[1][1], player_hole_cards[0][1]);
-
-
-                Tuple<Tuple<byte, byte>, Tuple<byte, byte>> hh1_byte = Tuple.Create(player_hole_cards_byte[0][0], player_hole_cards_byte[1][0]);
-                Tuple<Tuple<byte, byte>, Tuple<byte, byte>> hh2_byte = Tuple.Create(player_hole_cards_byte[0][0], player_hole_cards_byte[1][1]);
-                Tuple<Tuple<byte, byte>, Tuple<byte, byte>> hh3_byte = Tuple.Create(player_hole_cards_byte[0][1], player_hole_cards_byte[1][0]);
-                Tuple<Tuple<byte, byte>, Tuple<byte, byte>> hh4_byte = Tuple.Create(player_hole_cards_byte[0][1], player_hole_cards_byte[1][1]);
-                Tuple<Tuple<byte, byte>, Tuple<byte, byte>> hh5_byte = Tuple.Create(player_hole_cards_byte[1][0], player_hole_cards_byte[0][0]);
-                Tuple<Tuple<byte, byte>, Tuple<byte, byte>> hh6_byte = Tuple.Create(player_hole_cards_byte[1][0], player_hole_cards_byte[0][1]);
-                Tuple<Tuple<byte, byte>, Tuple<byte, byte>> hh7_byte = Tuple.Create(player_hole_cards_byte[1][1], player_hole_cards_byte[0][0]);
-                Tuple<Tuple<byte, byte>, Tuple<byte, byte>> hh8_byte = Tuple.Create(player_hole_cards_byte[1][1], player_hole_cards_byte[0][1]);
-
 
 
                 bool cst1 = prob_lookup.TryGetValue(hh1, out odds);
@@ -2700,7 +2671,7 @@ namespace PokerShowdown_WPF
                 float tpot = current_player.available_pot + bet_amount;
                 // The raiser's stake is the call plus the raise. Example: call 50 and raise 100
                 // give 150 against a pot of available_pot + 100.
-                float callamt = call_amount + bet_amount; ;
+                float callamt = call_amount + bet_amount;
                 float potoddsdbl = tpot / callamt;
                 float expvaldbl = ((potoddsdbl *
                                     current_player.rounds[(int)current_game.round]._expected_equity) / 100.0f) - 1.0f;
