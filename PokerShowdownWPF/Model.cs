@@ -163,62 +163,6 @@ namespace PokerShowdown_WPF
                 "Qh",   "Qd",   "Qc",   "Qs",   "Kh",   "Kd",   "Kc",   "Ks",   "Ah",   "Ad",   "Ac",   "As"  
         };
 
-        readonly Dictionary<string, byte> reverse_hand_lookup = new Dictionary<string, byte>()
-        {
-            {"As", 52},   
-            {"Ac", 51},   
-            {"Ad", 50},   
-            {"Ah", 49},   
-            {"Ks", 48},   
-            {"Kc", 47},   
-            {"Kd", 46},   
-            {"Kh", 45},   
-            {"Qs", 44},   
-            {"Qc", 43},   
-            {"Qd", 42},   
-            {"Qh", 41},   
-            {"Js", 40},   
-            {"Jc", 39},   
-            {"Jd", 38},   
-            {"Jh", 37},   
-            {"Ts", 36},   
-            {"Tc", 35},   
-            {"Td", 34},   
-            {"Th", 33},   
-            {"9s", 32},   
-            {"9c", 31},   
-            {"9d", 30},   
-            {"9h", 29},   
-            {"8s", 28},   
-            {"8c", 27},   
-            {"8d", 26},   
-            {"8h", 25},   
-            {"7s", 24},   
-            {"7c", 23},   
-            {"7d", 22},   
-            {"7h", 21},   
-            {"6s", 20},   
-            {"6c", 19},   
-            {"6d", 18},   
-            {"6h", 17},   
-            {"5s", 16},   
-            {"5c", 15},   
-            {"5d", 14},   
-            {"5h", 13},   
-            {"4s", 12},   
-            {"4c", 11},   
-            {"4d", 10},   
-            {"4h", 9},   
-            {"3s", 8},   
-            {"3c", 7},   
-            {"3d", 6},   
-            {"3h", 5},   
-            {"2s", 4},   
-            {"2c", 3},   
-            {"2d", 2},   
-            {"2h", 1}
-        };   
-
         Dictionary<string, List<double>> odds_lookup = new Dictionary<string, List<double>>();
 
         readonly Dictionary<string, int> card_rank = new Dictionary<string, int>()
